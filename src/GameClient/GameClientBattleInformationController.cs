@@ -1,0 +1,51 @@
+using UnityEngine;
+
+namespace GameClient
+{
+	public class GameClientBattleInformationController : GameClientControllerBase
+	{
+		[SerializeField]
+		private GameClientControllerBase.GameClientControllerEvent gameStartHandler =
+			new GameClientControllerBase.GameClientControllerEvent ();
+
+		[SerializeField]
+		private GameClientControllerBase.GameClientControllerEvent gameEndHandler =
+			new GameClientControllerBase.GameClientControllerEvent ();
+
+		/// <summary>
+		/// All arguments go to the server unchanged; usedSkills may be any length.
+		/// </summary>
+		public void StartSendingEndGame(int map, int mode, int result, int gem, int gold, int wood, int stone, int[] usedSkills)
+		{
+			gameClient.StartSendingGameEnd (map, mode, result, gem, gold, wood, stone, usedSkills);
+		}
+
+		public void StartSendingStartGame(int map, int mode)
+		{
+			gameClient.StartSendingGameStart (map, mode);
+		}
+
+		#region implemented abstract members of GameClientControllerBase
+
+		internal override void HandleGameClientEvent (GameClientEventArgument argument)
+		{
+			// Start and end battle replies go to separate callbacks; any other message is ignored.
+			if (argument.EventName == "ExtensionResponse") {
+				switch (argument.Message) {
+				case "start_battle":
+					{
+						gameStartHandler.Invoke (argument.DataObject as string);
+					}
+					break;
+				case "end_battle":
+					{
+						gameEndHandler.Invoke (argument.DataObject as string);
+					}
+					break;
+				}
+			}
+		}
+		#endregion
+
+	}
+}

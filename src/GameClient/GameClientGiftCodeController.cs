@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace GameClient
+{
+	public class GameClientGiftCodeController : GameClientControllerBase
+	{
+		[SerializeField]
+		private GameClientControllerBase.GameClientControllerEvent gifCodeResultHandler =
+			new GameClientControllerBase.GameClientControllerEvent ();
+
+		public void StartSendingGiftCode (string giftCode)
+		{
+			gameClient.StartSendingGiftCode (giftCode);
+		}
+
+		#region implemented abstract members of GameClientControllerBase
+
+		internal override void HandleGameClientEvent (GameClientEventArgument argument)
+		{
+			if (argument.EventName == "ExtensionResponse") {
+				// Only the gift_code reply is forwarded; other messages are ignored.
+				if (argument.Message == "gift_code") {
+					gifCodeResultHandler.Invoke (argument.DataObject as string);
+				}
+			}
+		}
+		#endregion
+	}
+}
