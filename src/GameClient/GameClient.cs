@@ -83,6 +83,12 @@ namespace GameClient
 
 		void ReleaseOldSmartFox()
 		{
+			smartFox.RemoveEventListener(SFSEvent.CONNECTION_LOST, OnSmartFoxConnectionLost);
+			smartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnSmartFoxExtensionResponse);
+			if (smartFox.IsConnected)
+			{
+				smartFox.Disconnect();
+			}
 		}
 
 		void NewSmartFoxInstance()
@@ -292,7 +298,7 @@ namespace GameClient
 		{
 			SFSObject data = new SFSObject();
 
-			data.PutInt("store", 0);
+			data.PutInt("store", platform);
 			data.PutUtfString("receipt", verificationString);
 			data.PutInt("gem", amountOfGem);
 			ExtensionRequest request = new ExtensionRequest(ExtensionCommands.InAppPurchaseVerification, data);

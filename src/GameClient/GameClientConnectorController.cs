@@ -94,9 +94,7 @@ namespace GameClient
 				throw new System.InvalidOperationException (
 					"Can not call StartConnecting when already connected.");
 			}
-			// Trim runs before the null check, so a null TestUserId throws here even when
-			// useTestId is false.
-			if (!string.IsNullOrEmpty (TestUserId.Trim ()) && useTestId) {
+			if (!string.IsNullOrWhiteSpace (TestUserId) && useTestId) {
 				gameClient.StartConnecting (Host, Port, GameZone, new TestUserIdGetter (TestUserId));
 			}
 			else {
