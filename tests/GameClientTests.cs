@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading;
 using GameClient;
@@ -138,6 +140,7 @@ public class GameClientTests : IDisposable
 		battle.StartSendingStartGame(2, 1);
 		battle.StartSendingEndGame(2, 1, 1, 10, 20, 30, 40, new[] { 5, 6 });
 		Pump(() => started.Count == 1 && ended.Count == 1);
+		Assert.Equal("{\"map\":{\"map_id\":2,\"mode\":1}}", started[0]);
 		Assert.Equal("{\"result\":1,\"resources\":{\"gem\":10,\"gold\":20,\"wood\":30,\"stone\":40}," +
 			"\"map\":{\"map_id\":2,\"mode\":1},\"skills\":{\"0\":5,\"1\":6}}", ended[0]);
 	}
@@ -263,6 +266,18 @@ public class GameClientTests : IDisposable
 		connector.StartConnecting(null, true);
 		Pump(() => failed.Count == 2);
 		Assert.Equal("Can not connect to SmartFox server.", failed[1]);
+		// A server that closes the connection while the client logs in.
+		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+		silent.Start();
+		connector.Port = ((IPEndPoint)silent.LocalEndpoint).Port;
+		connector.StartConnecting(null, true);
+		using (TcpClient accepted = silent.AcceptTcpClient())
+		{
+			Pump(() => GameClient.GameClient.Current.ConnectionState == ConnectionState.MakingManagedConnection);
+		}
+		silent.Stop();
+		Pump(() => failed.Count == 3);
+		Assert.Equal("Connection closed by the server.", failed[2]);
 		RestartServer();
 		Connect();
 	}
@@ -284,7 +299,12 @@ public class GameClientTests : IDisposable
 		Assert.Equal(new[] { "Connection timed out." }, failed);
 		// The abandoned attempt's connection is closed.
 		Assert.True(SpinWait.SpinUntil(() => server.ConnectionCount == 0, 5000));
-		Connect();
+		// Reconnecting with the same getter wakes only the new attempt.
+		List<string> succeeded = Listen(connector, "connectSucceededHandler");
+		connector.StartConnecting(getter, false);
+		getter.Succeed("user_4");
+		Pump(() => succeeded.Count == 1);
+		Assert.False(SpinWait.SpinUntil(() => server.ConnectionCount > 1, 300));
 	}
 
 	class LateUserIdGetter : IUserIdGetter

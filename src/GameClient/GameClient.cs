@@ -130,6 +130,10 @@ namespace GameClient
 		public void StartSendingGameStart(int map, int mode)
 		{
 			SFSObject data = new SFSObject();
+			SFSObject mapObject = new SFSObject();
+			mapObject.PutInt("map_id", map);
+			mapObject.PutInt("mode", mode);
+			data.PutSFSObject("map", mapObject);
 			ExtensionRequest request = new ExtensionRequest(ExtensionCommands.GameStart, data);
 			smartFox.Send(request);
 			Debug.Log("Start sending start game");
@@ -257,6 +261,7 @@ namespace GameClient
 
 		void OnSmartFoxConnectionLost(BaseEvent baseEvent)
 		{
+			CancelConnection((string)baseEvent.Params["reason"]);
 			ResetSmartFox();
 			DispatchEvent(new GameClientEventArgument(GameClientEvents.ConnectionLost, null, (string)baseEvent.Params["reason"]));
 		}
@@ -456,7 +461,7 @@ namespace GameClient
 			this.gameZone = gameZone;
 
 			AddSmartFoxListener();
-			this.Finish += (success, message) => { this.RemoveSmartFoxListener(); };
+			this.Finish += (success, message) => { this.RemoveSmartFoxListener(); this.userIdGetter.Finish -= userIdGetter_Finish; };
 
 			this.userIdGetter = userIdGetter;
 			userIdGetter.Finish += new Action<bool, string>(userIdGetter_Finish);
