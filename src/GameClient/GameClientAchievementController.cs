@@ -37,21 +37,21 @@ namespace GameClient
 		{
 			// Only extension responses are handled; the reply text is passed on as a string, or
 			// null if the data is not a string.
-			if (argument.EventName == "ExtensionResponse") {
+			if (argument.EventName == GameClient.GameClientEvents.ExtensionResponse) {
 				switch (argument.Message) {
 				// The full achievement list, the unclaimed count and claim results each go to a
 				// separate inspector callback.
-				case "achie_status":
+				case GameClient.ExtensionCommands.AchievementStatus:
 					{
 						allAchievementsDataRecievedHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "achie_status_lite":
+				case GameClient.ExtensionCommands.AchievementStatusLite:
 					{
 						numberOfUnclaimedAchievementsHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "achie_claim":
+				case GameClient.ExtensionCommands.AchievementClaimation:
 					{
 						achievementClaimationHandler.Invoke (argument.DataObject as string);
 					}

@@ -30,14 +30,14 @@ namespace GameClient
 		internal override void HandleGameClientEvent (GameClientEventArgument argument)
 		{
 			// Start and end battle replies go to separate callbacks; any other message is ignored.
-			if (argument.EventName == "ExtensionResponse") {
+			if (argument.EventName == GameClient.GameClientEvents.ExtensionResponse) {
 				switch (argument.Message) {
-				case "start_battle":
+				case GameClient.ExtensionCommands.GameStart:
 					{
 						gameStartHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "end_battle":
+				case GameClient.ExtensionCommands.GameEnd:
 					{
 						gameEndHandler.Invoke (argument.DataObject as string);
 					}

@@ -17,9 +17,9 @@ namespace GameClient
 		internal override void HandleGameClientEvent (GameClientEventArgument argument)
 		{
 			// Only the buy_skill reply is forwarded; the payload is null if it is not a string.
-			if (argument.EventName == "ExtensionResponse") {
+			if (argument.EventName == GameClient.GameClientEvents.ExtensionResponse) {
 				switch (argument.Message) {
-				case "buy_skill":
+				case GameClient.ExtensionCommands.BuySkill:
 					{
 						finishBuyingSkillHandler.Invoke (argument.DataObject as string);
 					}

@@ -12,7 +12,7 @@ namespace GameClient
 		{
 			// Only connection loss is handled here; the loss reason in Message reaches the
 			// callback.
-			if (argument.EventName == "ConnectionLoss") {
+			if (argument.EventName == GameClient.GameClientEvents.ConnectionLost) {
 				connectionLostHandler.Invoke (argument.Message);
 			}
 		}

@@ -110,7 +110,7 @@ namespace GameClient
 		#region implemented abstract members of GameClientControllerBase
 		internal override void HandleGameClientEvent (GameClientEventArgument argument)
 		{
-			if (argument.EventName == "Connection") {
+			if (argument.EventName == GameClient.GameClientEvents.ConnectionDone) {
 				// Successful and failed attempts go to separate callbacks with the message from
 				// the client.
 				if (argument.Successful == true) {

@@ -17,9 +17,9 @@ namespace GameClient
 
 		internal override void HandleGameClientEvent (GameClientEventArgument argument)
 		{
-			if (argument.EventName == "ExtensionResponse") {
+			if (argument.EventName == GameClient.GameClientEvents.ExtensionResponse) {
 				// Only the gift_code reply is forwarded; other messages are ignored.
-				if (argument.Message == "gift_code") {
+				if (argument.Message == GameClient.ExtensionCommands.GiftCode) {
 					gifCodeResultHandler.Invoke (argument.DataObject as string);
 				}
 			}

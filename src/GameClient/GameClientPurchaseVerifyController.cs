@@ -20,9 +20,9 @@ namespace GameClient
 		#region implemented abstract members of GameClientControllerBase
 		internal override void HandleGameClientEvent (GameClientEventArgument argument)
 		{
-			if (argument.EventName == "ExtensionResponse") {
+			if (argument.EventName == GameClient.GameClientEvents.ExtensionResponse) {
 				// The reply text is passed on, or null if the data is not a string.
-				if (argument.Message == "purchase_verify") {
+				if (argument.Message == GameClient.ExtensionCommands.InAppPurchaseVerification) {
 					verificationHandler.Invoke (argument.DataObject as string);
 				}
 			}

@@ -104,58 +104,58 @@ namespace GameClient
 		{
 			// Each message name maps to exactly one callback; unknown messages are dropped without
 			// notice.
-			if (argument.EventName == "ExtensionResponse") {
+			if (argument.EventName == GameClient.GameClientEvents.ExtensionResponse) {
 				switch (argument.Message) {
-				case "user_status":
+				case GameClient.ExtensionCommands.UserStatus:
 					{
 						// Payload is null whenever the data is not a string.
 						userStatusDataReceivedHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "upgrade_house_finish":
+				case GameClient.ExtensionCommands.UpgradeHouseFinish:
 					{
 						upgradeHouseFinishHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "upgrade_defender_finish":
+				case GameClient.ExtensionCommands.UpgradeDefenderFinish:
 					{
 						upgradeDefenderFinishHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "upgrade_attacker_finish":
+				case GameClient.ExtensionCommands.UpgradeAttackerFinish:
 					{
 						upgradeAttackerFinishHandler.Invoke (argument.DataObject as string);
 					}
 					break;
 				// The finish-now replies use their own message names, not the upgrade_*_finish
 				// ones.
-				case "house_finish_now":
+				case GameClient.ExtensionCommands.UpgradeHouseFinishImmediately:
 					{
 						upgradeHouseFinishImmediatelyHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "defender_finish_now":
+				case GameClient.ExtensionCommands.UpgradeDefenderFinishImmediately:
 					{
 						upgradeDefenderFinishImmediatelyHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "attacker_finish_now":
+				case GameClient.ExtensionCommands.UpgradeAttackerFinishImmediately:
 					{
 						upgradeAttackerFinishImmediatelyHandler.Invoke (argument.DataObject as string);
 					}
 					break;
 				// Replies to the start-upgrade requests.
-				case "upgrade_house":
+				case GameClient.ExtensionCommands.UpgradeHouse:
 					{
 						upgradeHouseHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "upgrade_defender":
+				case GameClient.ExtensionCommands.UpgradeDefender:
 					{
 						upgradeDefenderHandler.Invoke (argument.DataObject as string);
 					}
 					break;
-				case "upgrade_attacker":
+				case GameClient.ExtensionCommands.UpgradeAttacker:
 					{
 						upgradeAttackerHandler.Invoke (argument.DataObject as string);
 					}
