@@ -201,7 +201,7 @@ namespace GameClient
 		public void StartConnecting(string host, int port, string gameZone, IUserIdGetter userIdGetter)
 		{
 			connector = new GameClientConnector();
-			connector.Finish += new Action<bool, string>(connector_Finish);
+			connector.Finish += connector_Finish;
 			connector.StartConnecting(smartFox, host, port, gameZone, userIdGetter);
 		}
 
@@ -464,7 +464,7 @@ namespace GameClient
 			this.Finish += (success, message) => { this.RemoveSmartFoxListener(); this.userIdGetter.Finish -= userIdGetter_Finish; };
 
 			this.userIdGetter = userIdGetter;
-			userIdGetter.Finish += new Action<bool, string>(userIdGetter_Finish);
+			userIdGetter.Finish += userIdGetter_Finish;
 			this.ConnectionState = ConnectionState.GettingUserId;
 			userIdGetter.StartGettingUserId();
 		}
@@ -529,7 +529,7 @@ namespace GameClient
 		{
 			if (this.Finish != null)
 			{
-				this.Finish(false, "Login failure: " + (string)baseEvent.Params["errorMessage"]);
+				this.Finish(false, "Login failure: " + baseEvent.Params["errorMessage"]);
 			}
 		}
 
